@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using StartSettings;
-using pptd.characters;
 
 public class MenuControl : MonoBehaviour, OnClickable {
 
@@ -244,6 +242,10 @@ public class MenuControl : MonoBehaviour, OnClickable {
 
     public void ShowObject (GameObject resetButtons) {
         resetButtons.SetActive (true);
+    }
+
+    public void SetStraightToCharousel () {
+        straightToCharousel = true;
     }
 
     public void HideOptions () {

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;
-using UnityEngine.SocialPlatforms.GameCenter;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 
 public class SocialSetup : MonoBehaviour, OnClickable {
