@@ -38,7 +38,7 @@ namespace UnityEngine
 
         public static string identifier
         {
-            get { return "com.belrovik.littlesurvivors"; }
+            get { return "com.example.game"; }
         }
 
         public static int targetFrameRate { get; set; } = -1;

@@ -39,7 +39,9 @@ namespace UnityEngine
         // Run-time state: a clone starts fresh.
         [NonSerialized] bool playing;
         [NonSerialized] float playTime;
-        [NonSerialized] bool awoken;
+        [NonSerialized] bool ranBefore;
+        [NonSerialized] int lastFrame;
+        [NonSerialized] int playFrame;
 
         public bool isPlaying
         {
@@ -52,14 +54,16 @@ namespace UnityEngine
             set { playTime = value; }
         }
 
+        // A disabled or inactive source does not play, as in the engine.
         public void Play()
         {
-            if (clip == null)
+            if (clip == null || !isActiveAndEnabled)
             {
                 return;
             }
             playing = true;
             playTime = 0f;
+            playFrame = Time.frameCount;
         }
 
         public void Stop()
@@ -70,13 +74,20 @@ namespace UnityEngine
 
         protected internal override void EngineFrame()
         {
-            if (!awoken)
+            // A skipped frame means the source was switched off (disabled or its object inactive)
+            // and is on again: switching off stopped what played before, and switching on plays
+            // a playOnAwake source, as it does the first time.
+            int frame = Time.frameCount;
+            bool switchedOn = !ranBefore || frame > lastFrame + 1;
+            if (ranBefore && switchedOn && playing && playFrame <= lastFrame)
             {
-                awoken = true;
-                if (playOnAwake && !playing)
-                {
-                    Play();
-                }
+                Stop();
+            }
+            ranBefore = true;
+            lastFrame = frame;
+            if (switchedOn && playOnAwake && !playing)
+            {
+                Play();
             }
             if (!playing)
             {

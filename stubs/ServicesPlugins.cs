@@ -43,7 +43,7 @@ namespace Spriter2UnityDX
             set
             {
                 color = value;
-                foreach (SpriteRenderer sprite in GetComponentsInChildren<SpriteRenderer>())
+                foreach (SpriteRenderer sprite in GetComponentsInChildren<SpriteRenderer>(true))
                 {
                     sprite.color = value;
                 }
