@@ -1,0 +1,7 @@
+/// <summary>
+/// Receives a triple message frame's second confirm.
+/// </summary>
+public interface OnAlsoClickable
+{
+    void SecondOnClick();
+}
