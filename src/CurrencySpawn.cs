@@ -141,7 +141,7 @@ public class CurrencySpawn : MonoBehaviour
             if (col.gameObject.tag == "Player")
             {
                 pickedUpAudioSource.Play();
-                PickupManager.instance.RemoveIfPresent(gameObject);
+                PickupManager.instance.RemoveIfPresent(transform.parent.gameObject);
 
                 FlyAway();
             }

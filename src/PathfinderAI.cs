@@ -17,11 +17,7 @@ public class PathfinderAI : MonoBehaviour
     [SerializeField]
     public static float walkSpeed = 1.2f;
     private static float startWalkSpeed = 0.6f;
-    /// <summary>
-    /// Static initializers run in textual order, so fullWalkSpeed is still 0 here and SPEED_RANGE
-    /// starts as -0.6, not the later fullWalkSpeed minus 0.6.
-    /// </summary>
-    private static float SPEED_RANGE = fullWalkSpeed - startWalkSpeed;
+    private static float SPEED_RANGE;
     private static float FastWalkSpeed = 1.4f;
     private static float SlowWalkSpeed = 0.4f;
     public static float normalWalkSpeed = 0f;
@@ -81,6 +77,7 @@ public class PathfinderAI : MonoBehaviour
         {
             mainCam = Camera.main;
             fullWalkSpeed = walkSpeed;
+            SPEED_RANGE = fullWalkSpeed - startWalkSpeed;
         }
     }
     

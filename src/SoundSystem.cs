@@ -297,6 +297,7 @@ public class SoundSystem : MonoBehaviour
 
     public static void PlayCharacterNoise(int index = -1)
     {
+        characterNoises[index < 0 ? Random.Range(0, characterNoises.Length) : index].Play();
     }
 
     public static void PlayPlayerFall()
