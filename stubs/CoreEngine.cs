@@ -135,14 +135,6 @@ namespace UnityEngine
                 }
             }
 
-            if (pendingButton != null)
-            {
-                Button pressed = pendingButton;
-                pendingButton = null;
-                if (pressed && pressed.isActiveAndEnabled)
-                    pressed.onClick.Invoke();
-            }
-
             fixedAccumulator += frameDelta;
             while (fixedAccumulator >= Time.fixedDeltaTime - 1e-6f)
             {
@@ -155,6 +147,22 @@ namespace UnityEngine
 
             List<MonoBehaviour> behaviours = Behaviours();
             Broadcast(behaviours, "Update");
+            if (pendingButton != null)
+            {
+                Button pressed = pendingButton;
+                pendingButton = null;
+                if (pressed && pressed.isActiveAndEnabled)
+                {
+                    try
+                    {
+                        pressed.onClick.Invoke();
+                    }
+                    catch (Exception e)
+                    {
+                        Player.Exception(e);
+                    }
+                }
+            }
             foreach (GameObject go in objects.ToArray())
             {
                 if (go.destroyed || go.isPrefab)
@@ -581,7 +589,7 @@ namespace UnityEngine
                 {
                     if (f.IsNotSerialized)
                         continue;
-                    if (script && !(f.IsPublic || f.GetCustomAttributes(false).Any(a => a.GetType().Name == "SerializeFieldAttribute")))
+                    if (script && !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
                         continue;
                     if (script && !Serialized(f.FieldType))
                         continue;

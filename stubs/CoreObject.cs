@@ -229,7 +229,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in transform.Walk())
             {
-                if (!includeInactive && !go.activeInHierarchy)
+                if (!includeInactive && !go.activeInHierarchy && go != this)
                     continue;
                 T found = go.GetComponent<T>();
                 if (found != null)
@@ -243,7 +243,7 @@ namespace UnityEngine
             List<T> list = new List<T>();
             foreach (GameObject go in transform.Walk())
             {
-                if (!includeInactive && !go.activeInHierarchy)
+                if (!includeInactive && !go.activeInHierarchy && go != this)
                     continue;
                 foreach (Component c in go.components)
                 {

@@ -175,32 +175,37 @@ namespace UnityEngine
         public static string TextScreen()
         {
             StringBuilder sb = new StringBuilder();
-            Camera cam = Camera.main;
+            List<string> buttons = new List<string>();
             foreach (GameObject go in Engine.Live())
             {
-                if (!go.activeInHierarchy)
+                if (!go.activeInHierarchy || !OnScreen(go))
                     continue;
                 Text text = go.GetComponent<Text>();
-                if (text == null || !text.enabled || string.IsNullOrEmpty(text.text) || text.color.a <= 0f)
-                    continue;
-                Canvas canvas = go.GetComponentInParent<Canvas>();
-                if (canvas == null || !canvas.enabled)
-                    continue;
-                if (canvas.renderMode == RenderMode.WorldSpace)
-                {
-                    if (cam == null)
-                        continue;
-                    Vector3 p = cam.WorldToScreenPoint(go.transform.position);
-                    if (p.x < 0 || p.y < 0 || p.x > Screen.width || p.y > Screen.height)
-                        continue;
-                }
-                sb.Append("text: ").Append(text.text.Replace("\n", "\\n")).Append('\n');
+                if (text != null && text.enabled && !string.IsNullOrEmpty(text.text) && text.color.a > 0f)
+                    sb.Append("text: ").Append(text.text.Replace("\n", "\\n")).Append('\n');
+                Button button = go.GetComponent<Button>();
+                if (button != null && button.enabled)
+                    buttons.Add(go.name);
             }
-            foreach (string label in GUI.labels ?? new List<string>())
+            foreach (string label in GUI.labels)
                 sb.Append("label: ").Append(label.Replace("\n", "\\n")).Append('\n');
-            IEnumerable<string> buttons = Engine.Live().Where(go => go.activeInHierarchy && go.GetComponent<Button>() != null && go.GetComponent<Button>().enabled).Select(go => go.name);
             sb.Append("buttons: ").Append(string.Join(", ", buttons)).Append('\n');
             return sb.ToString();
+        }
+
+        // On a screen-space canvas, or on a world-space one within the main camera's view.
+        static bool OnScreen(GameObject go)
+        {
+            Canvas canvas = go.GetComponentInParent<Canvas>();
+            if (canvas == null || !canvas.enabled)
+                return false;
+            if (canvas.renderMode != RenderMode.WorldSpace)
+                return true;
+            Camera cam = Camera.main;
+            if (cam == null)
+                return false;
+            Vector3 p = cam.WorldToScreenPoint(go.transform.position);
+            return p.x >= 0 && p.y >= 0 && p.x <= Screen.width && p.y <= Screen.height;
         }
     }
 
