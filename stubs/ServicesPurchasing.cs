@@ -165,8 +165,24 @@ namespace UnityEngine.Purchasing
             products = new ProductCollection();
         }
 
+        // As a real store, it answers after the call returns (on the next frame), so the caller's
+        // "Processing..." can show first.
         public void InitiatePurchase(Product product)
         {
+            MonoBehaviour owner = listener as MonoBehaviour;
+            if (owner != null && owner.isActiveAndEnabled)
+            {
+                owner.StartCoroutine(AnswerUnpaid(product));
+            }
+            else
+            {
+                listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
+            }
+        }
+
+        private System.Collections.IEnumerator AnswerUnpaid(Product product)
+        {
+            yield return null;
             listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
         }
 
