@@ -194,12 +194,7 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component
         {
-            return (T)AddComponent(typeof(T));
-        }
-
-        public Component AddComponent(Type type)
-        {
-            Component c = (Component)Activator.CreateInstance(type, true);
+            T c = (T)Activator.CreateInstance(typeof(T), true);
             Attach(c);
             Engine.ComponentAdded(c);
             return c;
@@ -213,16 +208,6 @@ namespace UnityEngine
                     return found;
             }
             return default(T);
-        }
-
-        public Component GetComponent(Type type)
-        {
-            foreach (Component c in components)
-            {
-                if (type.IsInstanceOfType(c) && !c.destroyed)
-                    return c;
-            }
-            return null;
         }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
@@ -263,11 +248,6 @@ namespace UnityEngine
                     return found;
             }
             return default(T);
-        }
-
-        public bool CompareTag(string otherTag)
-        {
-            return tag == otherTag;
         }
 
         public void SendMessage(string methodName, object value = null)
@@ -320,11 +300,6 @@ namespace UnityEngine
             return owner.GetComponent<T>();
         }
 
-        public Component GetComponent(Type type)
-        {
-            return owner.GetComponent(type);
-        }
-
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             return owner.GetComponentInChildren<T>(includeInactive);
@@ -338,11 +313,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>()
         {
             return owner.GetComponentInParent<T>();
-        }
-
-        public bool CompareTag(string otherTag)
-        {
-            return owner.tag == otherTag;
         }
 
         public void SendMessage(string methodName, object value = null)
@@ -411,11 +381,6 @@ namespace UnityEngine
             return Engine.IsInvoking(this, methodName);
         }
 
-        public bool IsInvoking()
-        {
-            return Engine.IsInvoking(this, null);
-        }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             return Engine.StartCoroutine(this, routine, null);
@@ -432,15 +397,6 @@ namespace UnityEngine
             Engine.StopCoroutines(this, methodName, null);
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            Engine.StopCoroutines(this, null, routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            Engine.StopCoroutines(this, null, null);
-        }
     }
 
     public sealed class Coroutine

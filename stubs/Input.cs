@@ -17,8 +17,6 @@ namespace UnityEngine
     {
         public TouchPhase phase;
         public Vector2 position;
-        public Vector2 deltaPosition;
-        public int fingerId;
     }
 
     public enum KeyCode
@@ -58,7 +56,6 @@ namespace UnityEngine
             {
                 TouchEvent e = touchEvents.Dequeue();
                 Vector2 position = e.position ?? current.position;
-                current.deltaPosition = e.phase == TouchPhase.Began ? Vector2.zero : position - current.position;
                 current.position = position;
                 current.phase = e.phase;
                 touching = true;
@@ -68,10 +65,7 @@ namespace UnityEngine
                 if (current.phase == TouchPhase.Ended || current.phase == TouchPhase.Canceled)
                     touching = false;
                 else
-                {
                     current.phase = TouchPhase.Stationary;
-                    current.deltaPosition = Vector2.zero;
-                }
             }
             if (touching)
                 pointer = new Vector3(current.position.x, current.position.y, 0f);

@@ -57,38 +57,5 @@ namespace UnityEngine
         public int length { get { return curveKeys.Length; } }
 
         public Keyframe this[int index] { get { return curveKeys[index]; } }
-
-        public float Evaluate(float time)
-        {
-            int n = curveKeys.Length;
-            if (n == 0)
-            {
-                return 0f;
-            }
-            if (time <= curveKeys[0].time)
-            {
-                return curveKeys[0].value;
-            }
-            if (time >= curveKeys[n - 1].time)
-            {
-                return curveKeys[n - 1].value;
-            }
-            int i = 0;
-            while (time >= curveKeys[i + 1].time)
-            {
-                i++;
-            }
-            Keyframe k0 = curveKeys[i], k1 = curveKeys[i + 1];
-            float dt = k1.time - k0.time;
-            if (dt <= 0f || float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent))
-            {
-                return k0.value;
-            }
-            float s = (time - k0.time) / dt, s2 = s * s, s3 = s2 * s;
-            return (2f * s3 - 3f * s2 + 1f) * k0.value
-                + (s3 - 2f * s2 + s) * dt * k0.outTangent
-                + (-2f * s3 + 3f * s2) * k1.value
-                + (s3 - s2) * dt * k1.inTangent;
-        }
     }
 }

@@ -23,15 +23,6 @@ namespace UnityEngine
 
         public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
 
-        // A rotation of angle degrees about axis.
-        public static Quaternion AngleAxis(float angle, Vector3 axis)
-        {
-            Vector3 n = axis.normalized;
-            double h = angle * Math.PI / 360.0;
-            float s = (float)Math.Sin(h);
-            return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(h));
-        }
-
         // Rotates z degrees about Z, then x about X, then y about Y (world axes): qY * qX * qZ.
         public static Quaternion Euler(float x, float y, float z)
         {

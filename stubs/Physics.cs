@@ -7,8 +7,6 @@ namespace UnityEngine
 {
     public enum ForceMode
     {
-        Force,
-        Acceleration,
         Impulse,
         VelocityChange
     }
@@ -23,15 +21,10 @@ namespace UnityEngine
     public enum RigidbodyConstraints
     {
         None = 0,
-        FreezePositionX = 2,
-        FreezePositionY = 4,
-        FreezePositionZ = 8,
         FreezeRotationX = 16,
         FreezeRotationY = 32,
         FreezeRotationZ = 64,
-        FreezePosition = 14,
-        FreezeRotation = 112,
-        FreezeAll = 126
+        FreezeRotation = 112
     }
 
     public struct LayerMask
@@ -91,7 +84,6 @@ namespace UnityEngine
         public bool useGravity = true;
         public bool isKinematic;
         public RigidbodyConstraints constraints;
-        public float mass = 1f;
 
         public bool freezeRotation
         {
@@ -99,25 +91,11 @@ namespace UnityEngine
             set { constraints = value ? constraints | RigidbodyConstraints.FreezeRotation : constraints & ~RigidbodyConstraints.FreezeRotation; }
         }
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        // Impulse and velocity change alike, at a mass of 1.
+        public void AddForce(Vector3 force, ForceMode mode)
         {
-            if (isKinematic)
-                return;
-            switch (mode)
-            {
-                case ForceMode.VelocityChange:
-                    velocity += force;
-                    break;
-                case ForceMode.Impulse:
-                    velocity += force / mass;
-                    break;
-                case ForceMode.Acceleration:
-                    velocity += force * Time.fixedDeltaTime;
-                    break;
-                default:
-                    velocity += force * (Time.fixedDeltaTime / mass);
-                    break;
-            }
+            if (!isKinematic)
+                velocity += force;
         }
 
         public void AddTorque(float x, float y, float z)
@@ -185,7 +163,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public static float gravity = -9.81f;
+        const float Gravity = -9.81f;
         static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
         static HashSet<(Collider, Collider)> overlapping = new HashSet<(Collider, Collider)>();
         const float Skin = 0.001f;
@@ -234,7 +212,7 @@ namespace UnityEngine
                 if (rb == null || rb.isKinematic || !go.activeInHierarchy)
                     continue;
                 if (rb.useGravity)
-                    rb.velocity += new Vector3(0f, gravity * dt, 0f);
+                    rb.velocity += new Vector3(0f, Gravity * dt, 0f);
                 Collider own = go.GetComponent<Collider>();
                 Bounds before = Usable(own) ? own.bounds : default(Bounds);
                 go.transform.position += rb.velocity * dt;

@@ -219,11 +219,6 @@ namespace UnityEngine
             get { return Engine.inFixedStep ? fixedDeltaTime : Engine.frameDelta; }
         }
 
-        public static float unscaledDeltaTime
-        {
-            get { return 1f / 60f; }
-        }
-
         public static float time
         {
             get { return (float)Engine.time; }
@@ -240,11 +235,6 @@ namespace UnityEngine
         public static void Log(object message)
         {
             Player.Out.WriteLine(message);
-        }
-
-        public static void LogWarning(object message)
-        {
-            Player.Out.WriteLine("Warning: " + message);
         }
 
         public static void LogError(object message)

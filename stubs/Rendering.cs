@@ -73,10 +73,6 @@ namespace UnityEngine
         {
         }
 
-        public void Apply()
-        {
-        }
-
         // A valid PNG of the texture's size, all pixels zero (RGB for RGB24, RGBA otherwise).
         public byte[] EncodeToPNG()
         {
