@@ -7,13 +7,6 @@ using Xunit;
 // Jobs 1 to 8 of jobs.md: launch, menu, placing, turning, walking, falling tiles, game over, play again.
 public class CoreJobsTests
 {
-    static readonly int RumbleHash = Animator.StringToHash("Base Layer.BlockRumble");
-
-    static Block BlockAt(int x, int z)
-    {
-        return PrefabHolder.GetBlockInCoordinates(new[] { x, z });
-    }
-
     static RotateBlock Held()
     {
         return PrefabHolder.instance.GetBlockHeldObject().GetComponent<RotateBlock>();
@@ -24,12 +17,6 @@ public class CoreJobsTests
         return (rb.OpenNorth() ? "N" : "") + (rb.OpenEast() ? "E" : "") + (rb.OpenSouth() ? "S" : "") + (rb.OpenWest() ? "W" : "");
     }
 
-    static string PathCells()
-    {
-        Block[] path = PathfinderAI.instance.path;
-        return path == null ? "" : string.Join(" ", path.Select(b => b.GetX() + "," + b.GetZ() + (b.IsDummy() ? "d" : "")));
-    }
-
     static Vector3 Character()
     {
         return PathfinderAI.instance.transform.position;
@@ -38,22 +25,6 @@ public class CoreJobsTests
     static void AssertAt(float x, float y, float z, Vector3 p)
     {
         Assert.True(Vector3.Distance(new Vector3(x, y, z), p) < 0.01f, "at " + p);
-    }
-
-    static bool Rumbling(Block block)
-    {
-        return block.GetGameObject().GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).fullPathHash == RumbleHash;
-    }
-
-    // Runs frame by frame until the condition holds.
-    static void WaitFor(Func<bool> condition, float maxSeconds = 20f)
-    {
-        float end = Time.time + maxSeconds;
-        while (!condition())
-        {
-            Assert.True(Time.time < end, "timed out");
-            Player.RunFrames(1);
-        }
     }
 
     static AudioSource GameMusic()
@@ -67,13 +38,6 @@ public class CoreJobsTests
     {
         return Player.SceneObjects().Select(go => go.GetComponent<RotateBlock>())
             .Where(rb => rb != null && rb.transform.parent == PrefabHolder.GetStartBlock().GetGameObject().transform).ToArray();
-    }
-
-    // The menu, a run started and the scenery ring fallen out of the way of taps.
-    static void StartRun(int seed = 1, bool keepData = false)
-    {
-        Game.ToMenu(seed, keepData);
-        Game.Do("press TapToPlay", "wait 2");
     }
 
     [Fact]
@@ -175,11 +139,11 @@ public class CoreJobsTests
     public void PlaceTile_TapOrDragOnOutline_PlacesHeldBlockAndMovesOutlines()
     {
         // Seed 2: the start tile lies east-west.
-        StartRun(2);
+        Game.StartRun(2);
         Assert.Equal("1,0 -1,0", ActiveOutlines());
         GameObject first = PrefabHolder.instance.GetBlockHeldObject();
         Game.Do("tap -1 0");
-        Assert.Same(first, BlockAt(-1, 0).GetGameObject());
+        Assert.Same(first, Game.BlockAt(-1, 0).GetGameObject());
         Assert.Equal(new Vector3(-1f, 0f, 0f), first.transform.position);
         Assert.NotSame(first, PrefabHolder.instance.GetBlockHeldObject());
         // The outlines move to the free sides of the placed tile.
@@ -187,20 +151,20 @@ public class CoreJobsTests
 
         GameObject second = PrefabHolder.instance.GetBlockHeldObject();
         Game.Do("drag -2 0");
-        Assert.Same(second, BlockAt(-2, 0).GetGameObject());
+        Assert.Same(second, Game.BlockAt(-2, 0).GetGameObject());
         Game.Do("tap -3 0");
-        Assert.Equal("EW EW EW", string.Join(" ", new[] { -1, -2, -3 }.Select(x => Sides(BlockAt(x, 0).GetRotateBlock()))));
+        Assert.Equal("EW EW EW", string.Join(" ", new[] { -1, -2, -3 }.Select(x => Sides(Game.BlockAt(x, 0).GetRotateBlock()))));
         // The fourth held block is turned a step.
         Assert.Equal("NS", Sides(Held()));
         Assert.Equal(4, PrefabHolder.blocksInWorld.Count);
 
         // The character walks off the open end towards (-4, 0): a tap on that outline, within 0.5 of
         // it, places nothing.
-        WaitFor(() => Character().x < -3.55f);
+        Game.WaitFor(() => Character().x < -3.55f);
         GameObject held = PrefabHolder.instance.GetBlockHeldObject();
         Game.Do("tap -4 0");
         Assert.True(Character().x < -3.5f);
-        Assert.Null(BlockAt(-4, 0));
+        Assert.Null(Game.BlockAt(-4, 0));
         Assert.Same(held, PrefabHolder.instance.GetBlockHeldObject());
         Assert.Empty(Player.Exceptions);
     }
@@ -208,27 +172,27 @@ public class CoreJobsTests
     [Fact]
     public void TurnTile_TapPlacedTileAwayFromCharacter_TurnsItAndItsOpenSides()
     {
-        StartRun();
+        Game.StartRun();
         Game.Do("tap 0 1", "tap 0 2", "tap 0 3", "tap 0 4");
-        RotateBlock fourth = BlockAt(0, 4).GetRotateBlock();
-        RotateBlock second = BlockAt(0, 2).GetRotateBlock();
+        RotateBlock fourth = Game.BlockAt(0, 4).GetRotateBlock();
+        RotateBlock second = Game.BlockAt(0, 2).GetRotateBlock();
         Assert.Equal("EW", Sides(fourth));
-        Assert.Equal("0,0 0,1 0,2 0,3", PathCells());
+        Assert.Equal("0,0 0,1 0,2 0,3", Game.PathCells());
 
         Game.Do("tap 0 4", "wait 0.5");
         Assert.Equal("NS", Sides(fourth));
         Assert.Equal(180f, fourth.GetComponentInChildren<MeshRenderer>().transform.localEulerAngles.y, 1);
-        Assert.Equal("0,0 0,1 0,2 0,3 0,4", PathCells());
+        Assert.Equal("0,0 0,1 0,2 0,3 0,4", Game.PathCells());
         Game.Do("tap 0 2", "wait 0.5");
         Assert.Equal("EW", Sides(second));
         Assert.Equal(90f, second.GetComponentInChildren<MeshRenderer>().transform.localEulerAngles.y, 1);
-        Assert.EndsWith("0,1", PathCells());
+        Assert.EndsWith("0,1", Game.PathCells());
         Game.Do("tap 0 2", "wait 0.5");
         Assert.Equal("NS", Sides(second));
 
         // The tile the character is leaving, within 0.75 of it, does not turn.
-        WaitFor(() => Character().z > 1.35f);
-        RotateBlock under = BlockAt(0, 1).GetRotateBlock();
+        Game.WaitFor(() => Character().z > 1.35f);
+        RotateBlock under = Game.BlockAt(0, 1).GetRotateBlock();
         Game.Do("tap 0 1", "wait 0.5");
         Assert.True(Character().z < 1.75f);
         Assert.Equal("NS", Sides(under));
@@ -239,7 +203,7 @@ public class CoreJobsTests
     [Fact]
     public void WalkAndScore_JoinedTiles_ScoresAMetreATileSpeedsUpAndWaitsAtDeadEnd()
     {
-        StartRun();
+        Game.StartRun();
         Game.Do("tap 0 1", "tap 0 2", "tap 0 3", "tap 0 4");
         Assert.Contains("text: 0m", Game.Screen());
         Game.Do("wait 2.5");
@@ -263,33 +227,33 @@ public class CoreJobsTests
     [Fact]
     public void TilesFall_SteppedStartAndFarTiles_FallAfterTheirDelays()
     {
-        StartRun();
+        Game.StartRun();
         Game.Do("tap 0 1");
         float placed = Time.time;
         // A chain across the top, ending more than 5 units from where the character will be.
         Game.Do("tap 0 2", "tap 0 3", "tap 0 4", "tap 1 4", "tap 2 4", "tap 3 4", "tap 4 4", "tap 5 4");
         float farPlaced = Time.time;
-        Block start = BlockAt(0, 0), first = BlockAt(0, 1), far = BlockAt(5, 4), near = BlockAt(4, 4);
+        Block start = Game.BlockAt(0, 0), first = Game.BlockAt(0, 1), far = Game.BlockAt(5, 4), near = Game.BlockAt(4, 4);
         Assert.NotNull(far);
 
-        WaitFor(() => GameControl.instance.GetScore() == 1);
+        Game.WaitFor(() => GameControl.instance.GetScore() == 1);
         float stepped = Time.time;
         // 5 s after its placement, the far tile (5.1 from the character) drops; (4, 4) stays.
-        WaitFor(() => !PrefabHolder.blocksInWorld.Contains(far));
+        Game.WaitFor(() => !PrefabHolder.blocksInWorld.Contains(far));
         Assert.Equal(5f, Time.time - farPlaced, 1);
         Assert.True(far.GetGameObject() == null);
         Assert.Contains(near, PrefabHolder.blocksInWorld.Cast<Block>());
 
         // The first stepped-on tile rumbles 6 s after the step, and falls when the rumble ends.
-        WaitFor(() => Rumbling(first));
+        Game.WaitFor(() => Game.Rumbling(first));
         Assert.Equal(6f, Time.time - stepped, 1);
-        WaitFor(() => !PrefabHolder.blocksInWorld.Contains(first));
+        Game.WaitFor(() => !PrefabHolder.blocksInWorld.Contains(first));
         Assert.Equal(7f, Time.time - stepped, 1);
         Assert.False(first.GetGameObject().GetComponent<Rigidbody>().isKinematic);
 
         // The start tile's countdown starts 5 s after the first placement; by then the delay is down to 5 s.
         Assert.Contains(start, PrefabHolder.blocksInWorld.Cast<Block>());
-        WaitFor(() => Rumbling(start));
+        Game.WaitFor(() => Game.Rumbling(start));
         Assert.Equal(10f, Time.time - placed, 1);
         Game.Do("wait 1.1");
         Assert.DoesNotContain(start, PrefabHolder.blocksInWorld.Cast<Block>());
@@ -306,10 +270,10 @@ public class CoreJobsTests
     public void GameOver_OffAnEdgeOrTileGone_ShowsScoreSavesBestAndOnePanel()
     {
         // Off the open north edge of the second tile.
-        StartRun();
+        Game.StartRun();
         Game.Do("tap 0 1", "tap 0 2");
         float rigY = CameraFollow.instance.transform.position.y;
-        WaitFor(() => Character().y < 0.8f);
+        Game.WaitFor(() => Character().y < 0.8f);
         Assert.InRange(Character().z, 2.5f, 3f);
         // Once the character is 5 below, the camera pans down four half-heights of the view.
         Game.Do("wait 2");
@@ -322,10 +286,10 @@ public class CoreJobsTests
         Assert.Equal(new[] { true, false, false, false, false, false }, Panels().Select(p => p.activeSelf));
 
         // Next launch: waiting at (0, 1) before a tile turned across, it goes down with its tile.
-        StartRun(1, keepData: true);
+        Game.StartRun(1, keepData: true);
         Game.Do("tap 0 1", "tap 0 2", "tap 0 2");
-        WaitFor(() => Character().y < 0.8f);
-        Assert.Null(BlockAt(0, 1));
+        Game.WaitFor(() => Character().y < 0.8f);
+        Assert.Null(Game.BlockAt(0, 1));
         Game.Do("wait 4");
         screen = Game.Screen();
         Assert.Contains("text: Score: 1m", screen);
@@ -339,9 +303,9 @@ public class CoreJobsTests
     [Fact]
     public void PlayAgain_AfterGameOver_RebuildsWorldAndASecondRunStarts()
     {
-        StartRun();
+        Game.StartRun();
         Game.Do("tap 0 1");
-        WaitFor(() => Character().y < 0.8f);
+        Game.WaitFor(() => Character().y < 0.8f);
         Game.Do("wait 4");
         GameObject oldStart = PrefabHolder.GetStartBlock().GetGameObject();
         Game.Do("press PlayAgain", "wait 0.2");

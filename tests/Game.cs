@@ -39,6 +39,41 @@ public static class Game
         return Player.TextScreen();
     }
 
+    // The menu, a run started and the scenery ring fallen out of the way of taps.
+    public static void StartRun(int seed = 1, bool keepData = false)
+    {
+        ToMenu(seed, keepData);
+        Do("press TapToPlay", "wait 2");
+    }
+
+    // Runs frame by frame until the condition holds.
+    public static void WaitFor(Func<bool> condition, float maxSeconds = 20f)
+    {
+        float end = Time.time + maxSeconds;
+        while (!condition())
+        {
+            Assert.True(Time.time < end, "timed out");
+            Player.RunFrames(1);
+        }
+    }
+
+    public static Block BlockAt(int x, int z)
+    {
+        return PrefabHolder.GetBlockInCoordinates(new[] { x, z });
+    }
+
+    // The path's cells, "x,z", a placeholder cell marked d.
+    public static string PathCells()
+    {
+        Block[] path = PathfinderAI.instance.path;
+        return path == null ? "" : string.Join(" ", path.Select(b => b.GetX() + "," + b.GetZ() + (b.IsDummy() ? "d" : "")));
+    }
+
+    public static bool Rumbling(Block block)
+    {
+        return block.GetGameObject().GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).fullPathHash == Animator.StringToHash("Base Layer.BlockRumble");
+    }
+
     public static T Find<T>() where T : Component
     {
         return Player.SceneObjects().Select(go => go.GetComponent<T>()).FirstOrDefault(c => c != null);

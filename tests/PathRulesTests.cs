@@ -8,51 +8,18 @@ using Xunit;
 // delay (RotateBlock, WeatherManager) and the music speed (PathfinderAI.SPEED_RANGE, SoundSystem).
 public class PathRulesTests
 {
-    static readonly int RumbleHash = Animator.StringToHash("Base Layer.BlockRumble");
-
-    static Block BlockAt(int x, int z)
-    {
-        return PrefabHolder.GetBlockInCoordinates(new[] { x, z });
-    }
-
     static bool Open(RotateBlock rb, int dx, int dz)
     {
         return dz == 1 ? rb.OpenNorth() : dz == -1 ? rb.OpenSouth() : dx == 1 ? rb.OpenEast() : rb.OpenWest();
     }
 
-    static string PathCells()
-    {
-        return string.Join(" ", PathfinderAI.instance.path.Select(b => b.GetX() + "," + b.GetZ() + (b.IsDummy() ? "d" : "")));
-    }
-
-    static bool Rumbling(Block block)
-    {
-        return block.GetGameObject().GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).fullPathHash == RumbleHash;
-    }
-
-    static void StartRun(int seed)
-    {
-        Game.ToMenu(seed);
-        Game.Do("press TapToPlay", "wait 2");
-    }
-
     // Taps the placed tile at (x, z) until it is open towards each of the given sides.
     static void TurnUntilOpen(int x, int z, params (int dx, int dz)[] sides)
     {
-        RotateBlock rb = BlockAt(x, z).GetRotateBlock();
+        RotateBlock rb = Game.BlockAt(x, z).GetRotateBlock();
         for (int i = 0; i < 4 && !sides.All(s => Open(rb, s.dx, s.dz)); i++)
             Game.Do($"tap {x} {z}");
         Assert.True(sides.All(s => Open(rb, s.dx, s.dz)), rb.name + " at " + x + "," + z);
-    }
-
-    static void WaitFor(Func<bool> condition, float maxSeconds = 20f)
-    {
-        float end = Time.time + maxSeconds;
-        while (!condition())
-        {
-            Assert.True(Time.time < end, "timed out");
-            Player.RunFrames(1);
-        }
     }
 
     // A player keeping a path going: the held block goes on the outline ahead of the last tile and is
@@ -83,7 +50,7 @@ public class PathRulesTests
 
         static bool Free(int cx, int cz)
         {
-            return BlockAt(cx, cz) == null;
+            return Game.BlockAt(cx, cz) == null;
         }
 
         static bool HeldDeadEnd()
@@ -97,7 +64,7 @@ public class PathRulesTests
                 SetAsideDeadEnd();
             int nx = x + dx, nz = z + dz;
             Game.Do($"tap {nx} {nz}");
-            Block placed = BlockAt(nx, nz);
+            Block placed = Game.BlockAt(nx, nz);
             Assert.True(placed != null && placed == Block.lastPlacedBlock, "not placed at " + nx + "," + nz);
             RotateBlock rb = placed.GetRotateBlock();
             for (int turn = 0; turn < 4; turn++)
@@ -158,7 +125,7 @@ public class PathRulesTests
     public void Path_FromAFork_TakesTheLongerBranchAndOnATieTheWestOne()
     {
         // Seed 15: the sixth block is a T and the seventh a straight.
-        StartRun(15);
+        Game.StartRun(15);
         Game.Do("tap 0 1", "tap 0 2", "tap 0 3", "tap -1 3", "tap -1 4");
         TurnUntilOpen(-1, 4, (1, 0));
         // The fork (0, 4), open south, east and west; a branch of one tile each way.
@@ -167,22 +134,22 @@ public class PathRulesTests
         Game.Do("tap 1 4");
         TurnUntilOpen(1, 4, (-1, 0), (1, 0));
         Game.Do("wait 0.5");
-        Assert.Equal("0,0 0,1 0,2 0,3 0,4 -1,4", PathCells());
+        Assert.Equal("0,0 0,1 0,2 0,3 0,4 -1,4", Game.PathCells());
 
         // A second tile east makes that branch the longer.
         Game.Do("tap 2 4");
         TurnUntilOpen(2, 4, (-1, 0));
         Game.Do("wait 0.5");
-        Assert.Equal("0,0 0,1 0,2 0,3 0,4 1,4 2,4", PathCells());
+        Assert.Equal("0,0 0,1 0,2 0,3 0,4 1,4 2,4", Game.PathCells());
         Assert.Empty(Player.Exceptions);
     }
 
     // The opening: three straights north and the fourth, across, at (0, 4); the character stops at (0, 3).
     static void WaitAtThirdTile()
     {
-        StartRun(1);
+        Game.StartRun(1);
         Game.Do("tap 0 1", "tap 0 2", "tap 0 3", "tap 0 4");
-        WaitFor(() => GameControl.instance.GetScore() == 3);
+        Game.WaitFor(() => GameControl.instance.GetScore() == 3);
         Game.Do("wait 1");
     }
 
@@ -191,19 +158,19 @@ public class PathRulesTests
     {
         WaitAtThirdTile();
         // A tile ahead that does not join gives no placeholder cell; the way back is not taken.
-        Assert.Equal("0,3", PathCells());
+        Assert.Equal("0,3", Game.PathCells());
         Assert.Equal(3f, PathfinderAI.instance.transform.position.z, 3);
         // The way back ends at a tile just turned ((0, 1) turned away, (0, 2) a half turn, still
         // joined): now it is taken.
         Game.Do("tap 0 1", "tap 0 2", "tap 0 2", "wait 0.5");
-        Assert.Equal("0,3 0,2", PathCells());
+        Assert.Equal("0,3 0,2", Game.PathCells());
         Game.Do("wait 0.5");
         Assert.True(PathfinderAI.instance.transform.position.z < 2.95f);
 
         // With the tile ahead turned to join as well, the character goes on.
         WaitAtThirdTile();
         Game.Do("tap 0 4", "tap 0 1", "tap 0 2", "tap 0 2", "wait 0.5");
-        Assert.StartsWith("0,3 0,4", PathCells());
+        Assert.StartsWith("0,3 0,4", Game.PathCells());
         Game.Do("wait 0.5");
         Assert.True(PathfinderAI.instance.transform.position.z > 3.05f);
         Assert.Empty(Player.Exceptions);
@@ -213,24 +180,24 @@ public class PathRulesTests
     public void Path_AtAnOpenEdge_AddsAPlaceholderCellAndWalksOffIt()
     {
         // A straight's open end ahead: the placeholder is the next cell on.
-        StartRun(1);
+        Game.StartRun(1);
         Game.Do("tap 0 1");
-        WaitFor(() => GameControl.instance.GetScore() == 1);
-        Assert.Equal("0,1 0,2d", PathCells());
-        WaitFor(() => PathfinderAI.instance.transform.position.y < 0.8f);
+        Game.WaitFor(() => GameControl.instance.GetScore() == 1);
+        Assert.Equal("0,1 0,2d", Game.PathCells());
+        Game.WaitFor(() => PathfinderAI.instance.transform.position.y < 0.8f);
         Assert.InRange(PathfinderAI.instance.transform.position.z, 1.5f, 2f);
 
         // A corner's other open side (the walk stops placing after the first corner): the
         // placeholder turns with it.
-        StartRun(5);
+        Game.StartRun(5);
         Trail trail = new Trail();
         trail.Walk(30f, null, () => IsCorner(trail.Last));
         Block corner = trail.Last.GetBlock();
-        WaitFor(() => PathfinderAI.instance.path[0] == corner);
+        Game.WaitFor(() => PathfinderAI.instance.path[0] == corner);
         Assert.True(IsCorner(corner.GetRotateBlock()));
-        Assert.Equal(corner.GetX() + "," + corner.GetZ() + " " + trail.Next + "d", PathCells());
+        Assert.Equal(corner.GetX() + "," + corner.GetZ() + " " + trail.Next + "d", Game.PathCells());
         Block placeholder = PathfinderAI.instance.path[1];
-        WaitFor(() => PathfinderAI.instance.transform.position.y < 0.8f);
+        Game.WaitFor(() => PathfinderAI.instance.transform.position.y < 0.8f);
         Vector3 at = PathfinderAI.instance.transform.position;
         Assert.True(new Vector2(at.x - placeholder.GetX(), at.z - placeholder.GetZ()).magnitude < 0.5f, "fell at " + at);
         Assert.Empty(Player.Exceptions);
@@ -245,7 +212,7 @@ public class PathRulesTests
     [Fact]
     public void FallDelay_ShrinksByHalfAStepToThree_RainAndSnowChangeItAndPutItBack()
     {
-        StartRun(5);
+        Game.StartRun(5);
         Trail trail = new Trail();
         // Each step: the time from the character reaching a tile to the tile's rumble, to the half second.
         var steps = new List<(Block block, float time, string weather)>();
@@ -256,7 +223,7 @@ public class PathRulesTests
             Block on = PathfinderAI.instance.path?[0];
             if (on != null && on != steps.Last().block)
                 steps.Add((on, Time.time, weather));
-            foreach (var step in steps.Where(st => !delays.ContainsKey(st.block) && st.block.GetGameObject() != null && Rumbling(st.block)))
+            foreach (var step in steps.Where(st => !delays.ContainsKey(st.block) && st.block.GetGameObject() != null && Game.Rumbling(st.block)))
                 delays[step.block] = Mathf.Round((Time.time - step.time) * 2f) / 2f;
         }
         float[] Delays(string w) => steps.Where(st => st.weather == w && delays.ContainsKey(st.block)).Select(st => delays[st.block]).ToArray();
@@ -279,7 +246,7 @@ public class PathRulesTests
         Assert.Equal(3f, Delays("after rain")[0]);
 
         // Snow: the floor rises by its 10 s, and a tile rumbling when it comes stops short of falling.
-        Block[] rumbling = PrefabHolder.blocksInWorld.Cast<Block>().Where(b => b.GetGameObject() != null && Rumbling(b)).ToArray();
+        Block[] rumbling = PrefabHolder.blocksInWorld.Cast<Block>().Where(b => b.GetGameObject() != null && Game.Rumbling(b)).ToArray();
         WeatherManager.PickedUp(WeatherManager.WeatherConditionsEnum.Snow);
         weather = "snow";
         Assert.Equal(13f, RotateBlock.SHORT_FALL_DELAY);
@@ -304,7 +271,7 @@ public class PathRulesTests
     public void MusicSpeed_AsTheWalkSpeedsUp_MovesToTheFasterTrack()
     {
         // Issue 5, mend 2: with SPEED_RANGE at 0.6 (not -0.6) the track follows the walk speed.
-        StartRun(5);
+        Game.StartRun(5);
         Trail trail = new Trail();
         trail.Walk(25f);
         // Walk speed 0.6 + 0.005 a second: below 0.8 the rate (speed - 0.6) / 0.6 stays under a third.
