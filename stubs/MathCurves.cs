@@ -1,5 +1,4 @@
-// Stand-in for the engine's animation curves: Keyframe and AnimationCurve (cubic Hermite
-// between keys, held at the first and last key's value outside them).
+// Stand-in for the engine's animation curves: Keyframe and AnimationCurve, which hold their keys.
 using System;
 
 namespace UnityEngine
