@@ -114,7 +114,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour mb in list)
             {
-                if (mb.started && mb.Running && Messages.Has(mb, message))
+                if (mb.started && mb.Running)
                     Messages.Send(mb, message, null);
             }
         }
@@ -461,17 +461,6 @@ namespace UnityEngine
                 methods[name] = found;
             }
             return found;
-        }
-
-        internal static bool Has(Component target, string name)
-        {
-            return Find(target.GetType(), name) != null;
-        }
-
-        internal static bool Has(Component target, string name, int parameters)
-        {
-            MethodInfo m = Find(target.GetType(), name);
-            return m != null && m.GetParameters().Length == parameters;
         }
 
         internal static bool Send(Component target, string name, object arg)

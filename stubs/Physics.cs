@@ -273,7 +273,7 @@ namespace UnityEngine
             Collision collision = new Collision { collider = other, gameObject = other.gameObject };
             foreach (Component c in own.gameObject.components.ToArray())
             {
-                if (c is MonoBehaviour mb && !mb.destroyed && Messages.Has(mb, "OnCollisionEnter"))
+                if (c is MonoBehaviour mb && !mb.destroyed)
                     Messages.Send(mb, "OnCollisionEnter", collision);
             }
         }
@@ -290,7 +290,7 @@ namespace UnityEngine
             {
                 foreach (Component c in go.components.ToArray())
                 {
-                    if (c is MonoBehaviour mb && !mb.destroyed && Messages.Has(mb, "OnTriggerEnter"))
+                    if (c is MonoBehaviour mb && !mb.destroyed)
                         Messages.Send(mb, "OnTriggerEnter", other);
                 }
             }
