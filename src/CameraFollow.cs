@@ -33,7 +33,7 @@ public class CameraFollow : MonoBehaviour
         // The death screen is revealed where the scene places it relative to the rig.
         deathScreenOffset = DeathScreen.canvas.transform.position - transform.position;
         RefreshPathfinder();
-        Reset();
+        LockOntoTarget(true, true);
     }
 
     void LateUpdate()
@@ -61,6 +61,10 @@ public class CameraFollow : MonoBehaviour
 
     public static void Reset()
     {
+        // Play again puts the death screen away, with any reveal still pending; DeathScreen.Prepare
+        // shows it again.
+        instance.CancelInvoke("RevealDeathScreenFromAbove");
+        DeathScreen.canvas.gameObject.SetActive(false);
         instance.LockOntoTarget(true, true);
     }
 
@@ -90,8 +94,7 @@ public class CameraFollow : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs while this is disabled; the view drops about one and a half screens, so the death
-    /// screen revealed there is left out of view once the rig returns.
+    /// Runs while this is disabled; the view drops two screens.
     /// </summary>
     IEnumerator PanningDown()
     {

@@ -187,6 +187,7 @@ public class Charousel : MonoBehaviour, OnClickable, OnAlsoClickable
         if (hatching)
             return;
 
+        characterContainer.transform.localPosition = new Vector3(-characters[activeIndex].transform.localPosition.x, characterContainer.transform.localPosition.y, characterContainer.transform.localPosition.z);
         Hide();
     }
     

@@ -140,7 +140,6 @@ public class Earthquake : MonoBehaviour
         if (!shaking)
         {
             print("starting shaking");
-            Vibrate();
             // Amplitudes begin at zero and are raised by UpSpeed, so the quake ramps up from
             // stillness.
             goalX = 0f;
@@ -149,6 +148,7 @@ public class Earthquake : MonoBehaviour
             lowMaxDistance = 0f;
             highMaxDistance = 0f;
             StartCoroutine("Shake");
+            Vibrate();
             StartCoroutine("UpAudio");
             returning = false;
             StartSpeeding();

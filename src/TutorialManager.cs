@@ -74,6 +74,7 @@ public class TutorialManager : MonoBehaviour
     }
 
     public static void HideAll() {
+        instance.CancelInvoke();
         instance.HidePlacePrompt();
         instance.HideRotationPrompt();
     }

@@ -325,6 +325,13 @@ public class CoreJobsTests
         Game.Do("tap 0 1", "wait 2.5");
         Assert.Equal(2, PrefabHolder.blocksInWorld.Count);
         Assert.Contains("text: 1m", Game.Screen());
+
+        // Play again as soon as the death screen shows puts it away for the menu and the next run.
+        Game.WaitFor(() => Game.Screen().Contains("Play Again"));
+        Game.Do("press PlayAgain", "wait 6");
+        Assert.DoesNotContain("Play Again", Game.Screen());
+        Game.Do("press TapToPlay", "wait 2");
+        Assert.DoesNotContain("Score:", Game.Screen());
         Assert.Empty(Player.Exceptions);
     }
 }

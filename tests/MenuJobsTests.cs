@@ -106,6 +106,11 @@ public class MenuJobsTests
         Assert.Empty(Player.Exceptions);
     }
 
+    static int PlacePrompts()
+    {
+        return Game.Log.ToString().Split('\n').Count(l => l.StartsWith("Show place prompt"));
+    }
+
     [Fact]
     public void Tutorial_PlacementTipRepeatsUntilPlaced_RotationTipAfterFourPlacements_TapDismisses()
     {
@@ -130,7 +135,17 @@ public class MenuJobsTests
         Game.Do("tap 0 4", "wait 3");
         Assert.DoesNotContain(turn, Game.Screen());
         // The placement tip's repeats ended with the first placement.
-        Assert.Equal(2, Game.Log.ToString().Split('\n').Count(l => l.StartsWith("Show place prompt")));
+        Assert.Equal(2, PlacePrompts());
+
+        // Repeating again while waiting at a dead end, they end when the character goes down with its tile.
+        Game.StartRun();
+        Game.Do("tap 0 1", "tap 0 2", "tap 0 2", "wait 6");
+        Assert.Contains(place, Game.Screen());
+        Game.WaitFor(() => !GameControl.instance.gameActive);
+        int shown = PlacePrompts();
+        Game.Do("wait 4", "press PlayAgain", "wait 7");
+        Assert.Equal(shown, PlacePrompts());
+        Assert.DoesNotContain(place, Game.Screen());
         Assert.Empty(Player.Exceptions);
     }
 

@@ -245,11 +245,15 @@ public class WorldJobsTests
         Assert.InRange(strongest, 0.05f, 0.2f);
         Assert.True(rumble.isPlaying);
         Assert.Equal(1f, rumble.volume, 3);
+        // The phone vibrates from the start, once a second: at 0, 1, 2, 3 and 4 s.
+        Assert.Equal(5, MenuSteps.LogLines("Handheld.Vibrate").Length);
 
-        // Slowing from 5 s, stopped at 9 s: the camera eases back and the rumble fades out.
+        // Slowing from 5 s, stopped at 9 s: the camera eases back, the rumble fades out and the
+        // vibration ends.
         Game.Do("wait 7");
         Assert.InRange(Mathf.Abs(cam.localPosition.x), 0f, 0.03f);
         Assert.False(rumble.isPlaying);
+        Assert.Equal(9, MenuSteps.LogLines("Handheld.Vibrate").Length);
         Assert.Empty(Player.Exceptions);
     }
 
@@ -318,14 +322,18 @@ public class WorldJobsTests
         Assert.Equal(0f, Me().z, 2);
         Assert.Contains("Tap to play", Game.Screen());
 
-        // Reopened, it centres Fox and Pip's button shows Pip's 20; Back closes it.
+        // Reopened, it centres Fox and Pip's button shows Pip's 20; Back after scrolling away
+        // closes it and drops Fox back onto the start tile.
         Game.Do("press Characters", "wait 2");
         Assert.Equal(-150f, container.localPosition.x);
         Assert.Contains("text: 20\n", Game.Screen());
-        Game.Do("press Back", "wait 6");
+        Game.Do("swipe 150", "wait 1", "press Back", "wait 6");
         Assert.DoesNotContain("Back", Game.Screen());
         Assert.Contains("Tap to play", Game.Screen());
         Assert.Equal("Fox", PathfinderAI.instance.GetCharacter().internalName);
+        Assert.Equal(0f, Me().x, 2);
+        Assert.Equal(1f, Me().y, 1);
+        Assert.Equal(0f, Me().z, 2);
         Assert.Empty(Player.Exceptions);
     }
 
