@@ -8,6 +8,7 @@ using UnityEngine;
 public static class Commands
 {
     const int MapRadius = 5;
+    const string NoWorld = "No world on this screen to tap\n";
 
     public static string Run(string line)
     {
@@ -22,9 +23,9 @@ public static class Commands
                     Player.RunSeconds(Number(words[1]));
                     return "";
                 case "tap":
-                    return Tap(Cell(words[1], words[2]));
+                    return Camera.main == null ? NoWorld : Tap(Cell(words[1], words[2]));
                 case "drag":
-                    return Drag(Cell(words[1], words[2]));
+                    return Camera.main == null ? NoWorld : Drag(Cell(words[1], words[2]));
                 case "swipe":
                     return Swipe(Number(words[1]));
                 case "press":

@@ -1,5 +1,5 @@
 // Scene 2, the game: builds in code the objects the scripts expect, with every inspector field they
-// read, in the order their Awake and Start need (see ../shared/scenes.md).
+// read, in the order their Awake and Start need.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -57,6 +57,8 @@ public static class GameScene
         Btn("Leaderboard", menuGo.transform, new Vector3(0f, -300f, 0f)).onClick.AddCall(menu, "ShowLeaderboard");
         Btn("Share", menuGo.transform, new Vector3(100f, -300f, 0f)).onClick.AddCall(menu, "Share", true);
         Btn("MoreGames", menuGo.transform, new Vector3(200f, -300f, 0f)).onClick.AddCall(menu, "OpenAppStore");
+        Button buyButton = Btn("BuyCurrency", menuGo.transform, new Vector3(-50f, -380f, 0f));
+        Btn("RestorePurchases", menuGo.transform, new Vector3(50f, -380f, 0f)).onClick.AddCall(menu, "RestorePurchases");
 
         // ---- The object tagged GameController holds GameControl.
         GameObject gcGo = Obj("GameController", null);
@@ -95,8 +97,6 @@ public static class GameScene
         batteryButton.onClick.AddCall(settings, "SetSaveBattery", 2);
         Button rateButton = Btn("Rate", page.transform, new Vector3(0f, 90f, 0f));
         Button likeButton = Btn("Like", page.transform, new Vector3(0f, 10f, 0f));
-        Button buyButton = Btn("BuyCurrency", page.transform, new Vector3(0f, -70f, 0f));
-        Btn("RestorePurchases", page.transform, new Vector3(0f, -150f, 0f)).onClick.AddCall(menu, "RestorePurchases");
         Btn("DeleteData", page.transform, new Vector3(0f, -230f, 0f)).onClick.AddCall(settings, "DeletePlayerPrefs");
         Btn("CloseOptions", page.transform, new Vector3(250f, 350f, 0f)).onClick.AddCall(menu, "HideOptions");
         settings.clickedColor = new Color(0.6f, 0.6f, 0.6f, 1f);

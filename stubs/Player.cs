@@ -110,9 +110,10 @@ namespace UnityEngine
         }
 
         // A finger goes down where no world object is under it, and lifts on the next frame, when the button's calls run.
+        // Only a button on screen, as TextScreen lists them, can be pressed.
         public static bool PressButton(string name)
         {
-            Button button = Engine.Live().Where(go => go.name == name && go.activeInHierarchy)
+            Button button = Engine.Live().Where(go => go.name == name && go.activeInHierarchy && OnScreen(go))
                 .Select(go => go.GetComponent<Button>()).LastOrDefault(b => b != null && b.enabled);
             if (button == null)
                 return false;

@@ -29,9 +29,12 @@ public static class Game
         Do("press PlayButton", "wait 1.5", "press ContinueButton", "wait 3");
     }
 
+    // A press is played only on a button on screen.
     public static string Do(params string[] lines)
     {
-        return string.Concat(lines.Select(Commands.Run));
+        string output = string.Concat(lines.Select(Commands.Run));
+        Assert.DoesNotContain("No active button", output);
+        return output;
     }
 
     public static string Screen()

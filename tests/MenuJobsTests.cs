@@ -188,7 +188,7 @@ public class MenuJobsTests
     public void BuyCurrency_ProcessingThenUnpaidFails_CompletedPurchaseCredits300()
     {
         Game.ToMenu(1);
-        Game.Do("press Characters", "wait 3", "press NewSurvivor", "wait 0.5", "press Confirm");
+        Game.Do("press BuyCurrency");
         Assert.Contains("text: Processing...\n", Game.Screen());
         Game.Do("wait 0.5");
         Assert.Contains("text: Error\ntext: Purchase failed.", Game.Screen());
@@ -216,10 +216,7 @@ public class MenuJobsTests
     public void RestorePurchases_ShowsNothingToRestore()
     {
         Game.ToMenu(1);
-        // Called as its button does, but from the menu: on the options page MessageSystem.showing is
-        // set, so MessageSystem.Create() returns null and RestorePurchases throws (src fault, reported).
-        MenuControl.instance.RestorePurchases();
-        Game.Do("wait 0.5");
+        Game.Do("press RestorePurchases", "wait 0.5");
         Assert.Contains("text: Purchases\ntext: Nothing to Restore\ntext: OK\n", Game.Screen());
         Game.Do("press OK", "wait 0.5");
         Assert.DoesNotContain("Nothing to Restore", Game.Screen());
