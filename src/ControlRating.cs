@@ -58,7 +58,7 @@ public class ControlRating : MonoBehaviour, OnClickable
                 // blockMenuUI or canPopUp.
                 LaunchesSinceLastRequest = 0;
                 gamesSinceShown = 0;
-                instance.Invoke("RatePopup", instance.popupDelay);
+                instance.Invoke("AutomaticRatePopup", instance.popupDelay);
 
                 if (LaunchesSinceLastRequest >= instance.launchesForRequest)
                 {
@@ -66,6 +66,12 @@ public class ControlRating : MonoBehaviour, OnClickable
                 }
             }
         }
+    }
+
+    // Invoke calls only a method without parameters.
+    void AutomaticRatePopup()
+    {
+        RatePopup();
     }
 
     public void RatePopup(bool fromUI = false)

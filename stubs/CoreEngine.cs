@@ -334,7 +334,9 @@ namespace UnityEngine
                     inv.due += inv.rate;
                 else
                     invokes.Remove(inv);
-                Messages.Send(inv.owner, inv.method, null);
+                // Invoke calls only a method without parameters, as in the engine.
+                if (!Messages.SendWithoutArguments(inv.owner, inv.method))
+                    Debug.LogError("Trying to Invoke method: " + inv.owner.GetType().Name + "." + inv.method + " couldn't be called.");
             }
         }
 
@@ -469,6 +471,15 @@ namespace UnityEngine
             if (m == null)
                 return false;
             Invoke(target, m, arg);
+            return true;
+        }
+
+        internal static bool SendWithoutArguments(Component target, string name)
+        {
+            MethodInfo m = Find(target.GetType(), name);
+            if (m == null || m.GetParameters().Length > 0)
+                return false;
+            Invoke(target, m, null);
             return true;
         }
 
