@@ -720,6 +720,7 @@ public class Charousel : MonoBehaviour, OnClickable, OnAlsoClickable
                 holding = true;
                 flying = false;
                 velocity = 0;
+                averageSwipeDelta = 0;
 
                 startX = characterContainer.transform.localPosition.x;
                 startTouchX = rawTouchX;

@@ -85,8 +85,7 @@ public class PrefabHolder : MonoBehaviour
 	private void SetupTestTrackChances()
 	{
 		// Fixed rolls for the test track. SpawnNewBlock takes one per random block, and the list
-		// is refilled on every Reset, so a test run can use at most 60 random blocks between
-		// resets.
+		// is refilled on every Reset and once it is used up.
 		float[] chances = new float[60]
 		{
 			0.1f, 0.7f, 0.4f, 0.7f, 0.9f, 0.3f, 0.5f, 0.8f, 0.6f, 0.4f,
@@ -263,6 +262,10 @@ public class PrefabHolder : MonoBehaviour
 			float roll = 0f;
 			if (Settings.usingTestTrack)
 			{
+				if (blockChanceStack.Count == 0)
+				{
+					SetupTestTrackChances();
+				}
 				roll = (float)blockChanceStack[0];
 				blockChanceStack.RemoveAt(0);
 			}

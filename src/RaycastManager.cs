@@ -30,13 +30,14 @@ public class RaycastManager : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // While locked, any block being dragged goes back to its holder and no touch is processed
-        // this frame.
+        // While locked, any block being dragged goes back to its holder, which can be touched
+        // again, and no touch is processed this frame.
         if (lockUI)
         {
             if (holdingBlock == true)
             {
                 CancelHoldingBlock();
+                prefabHolderCollider.enabled = true;
             }
             return;
         }

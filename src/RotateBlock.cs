@@ -466,11 +466,12 @@ public class RotateBlock : MonoBehaviour
         }
         else if (Settings.usingTestTrack)
         {
-            if (blockChanceStack == null)
+            if (blockChanceStack == null || blockChanceStack.Count == 0)
             {
                 SetupTestTrack();
             }
-            // Each test-track tile removes one entry from the front of the list.
+            // Each test-track tile removes one entry from the front of the list; a used-up list
+            // starts again.
             rotationIndex = (int)blockChanceStack[0];
             blockChanceStack.RemoveAt(0);
         }

@@ -129,6 +129,14 @@ public class CoreJobsTests
         Assert.Empty(Player.Exceptions);
     }
 
+    // A finger down on the holder's edge, off the held block's own box, for a frame.
+    static void TouchHolderEdge()
+    {
+        Vector3 p = Camera.main.WorldToScreenPoint(PrefabHolder.instance.transform.position + Camera.main.transform.right * 0.5f);
+        Player.TouchBegin(new Vector2(p.x, p.y));
+        Player.RunFrames(1);
+    }
+
     static string ActiveOutlines()
     {
         return string.Join(" ", new[] { PrefabHolder.northOutline, PrefabHolder.southOutline, PrefabHolder.eastOutline, PrefabHolder.westOutline }
@@ -166,6 +174,22 @@ public class CoreJobsTests
         Assert.True(Character().x < -3.5f);
         Assert.Null(Game.BlockAt(-4, 0));
         Assert.Same(held, PrefabHolder.instance.GetBlockHeldObject());
+
+        // A drag held as the character falls goes back to the holder, which takes a drag again in
+        // the next run.
+        TouchHolderEdge();
+        Game.WaitFor(() => RaycastManager.lockUI);
+        Player.TouchEnd();
+        Game.Do("wait 6", "press PlayAgain", "wait 2.5", "press TapToPlay", "wait 2");
+        held = PrefabHolder.instance.GetBlockHeldObject();
+        Vector3 cell = new[] { PrefabHolder.northOutline, PrefabHolder.southOutline, PrefabHolder.eastOutline, PrefabHolder.westOutline }.First(o => o.activeSelf).transform.position;
+        TouchHolderEdge();
+        Vector3 to = Camera.main.WorldToScreenPoint(cell);
+        Player.TouchMove(new Vector2(to.x, to.y));
+        Player.RunFrames(1);
+        Player.TouchEnd();
+        Player.RunFrames(1);
+        Assert.Same(held, Game.BlockAt((int)cell.x, (int)cell.z)?.GetGameObject());
         Assert.Empty(Player.Exceptions);
     }
 

@@ -347,6 +347,20 @@ public class MenuJobsTests
         Assert.DoesNotContain("Activating", Game.Log.ToString());
         Game.Do("wait 0.5");
         Assert.Single(MenuSteps.LogLines("Activating wind"));
+
+        // The fixed rolls and turns start again once used up, past sixty tiles in the next run.
+        Game.WaitFor(() => !GameControl.instance.gameActive);
+        Game.Do("wait 3", "press PlayAgain", "wait 2.5", "press TapToPlay", "wait 1");
+        for (int i = 0; i < 80 && PrefabHolder.startBlocksPlaced < 67; i++)
+        {
+            // The free side nearest the character, so the tiles stay in view.
+            Vector3 me = character.position;
+            GameObject outline = new[] { PrefabHolder.northOutline, PrefabHolder.southOutline, PrefabHolder.westOutline, PrefabHolder.eastOutline }
+                .Where(o => o.activeSelf && Vector3.Distance(o.transform.position, new Vector3(me.x, 0f, me.z)) > 0.5f)
+                .OrderBy(o => Vector3.Distance(o.transform.position, me)).First();
+            Game.Do("tap " + Mathf.RoundToInt(outline.transform.position.x) + " " + Mathf.RoundToInt(outline.transform.position.z));
+        }
+        Assert.Equal(67, PrefabHolder.startBlocksPlaced);
         Assert.Empty(Player.Exceptions);
     }
 }

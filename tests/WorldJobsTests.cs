@@ -334,6 +334,10 @@ public class WorldJobsTests
         Assert.Equal(0f, Me().x, 2);
         Assert.Equal(1f, Me().y, 1);
         Assert.Equal(0f, Me().z, 2);
+
+        // A tap after a fast fling is a tap: it chooses the centred Pip and flings nothing.
+        Game.Do("press Characters", "wait 2", "swipe 600", "wait 6", "press Penguin", "wait 6");
+        Assert.Equal("Penguin", PlayerPrefs.GetString("ActiveCharacterInternalName"));
         Assert.Empty(Player.Exceptions);
     }
 
