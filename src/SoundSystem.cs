@@ -523,6 +523,14 @@ public class SoundSystem : MonoBehaviour
         menuMusicSource.enabled = on;
         gameMusicSource.enabled = on;
         AudioListener.volume = on ? 1 : 0;
+        // Enabling plays the menu music and birds again (playOnAwake); during a run the game
+        // track plays instead.
+        if (on && GameControl.instance.gameActive)
+        {
+            menuMusicSource.Stop();
+            birdsChirpSource.Stop();
+            gameMusicSource.Play();
+        }
     }
 
     // Add Audio Source

@@ -51,7 +51,8 @@ public class SpawnEnvironment : MonoBehaviour
 			SetUpSpawnChances();
 		}
 
-		if (UnityEngine.Random.Range(0f, 1f) <= masterSpawnProbability)
+		// With no prefab, or no weight (chances 0 / 0), there is nothing to pick.
+		if (spawnChances.Length > 0 && !float.IsNaN(spawnChances[0]) && UnityEngine.Random.Range(0f, 1f) <= masterSpawnProbability)
 		{
 			float randNum = UnityEngine.Random.Range(0f, 1f);
 			int index = -1;

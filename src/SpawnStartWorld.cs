@@ -97,8 +97,8 @@ public class SpawnStartWorld : MonoBehaviour
         startBlockTransform = PrefabHolder.GetStartBlock().GetGameObject().transform;
         startRotateBlock = startBlockTransform.gameObject.GetComponent<RotateBlock>();
         // The start tile's mesh angle (0/90/180/270) picks which of the four stored layouts is
-        // used.
-        int rawRotation = Mathf.RoundToInt(PrefabHolder.GetStartBlock().GetGameObject().GetComponentInChildren<MeshRenderer>().transform.localEulerAngles.y);
+        // used; an angle just below 360 rounds to 360, which is 0.
+        int rawRotation = Mathf.RoundToInt(PrefabHolder.GetStartBlock().GetGameObject().GetComponentInChildren<MeshRenderer>().transform.localEulerAngles.y) % 360;
         MultiMultiDimensionalInts[] logWideSetup = instance.setups[rawRotation / 90].multiMultiIntsArray;
         if (loadedFirst)
         {

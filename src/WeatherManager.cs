@@ -416,7 +416,7 @@ public class WeatherManager : MonoBehaviour {
 
 		for (int i = 0; i < keys.Length; i++){
 			keys[i] = new Keyframe(
-				(float)i,
+				Mathf.Lerp(startKeys[i].time, goalKeys[i].time, progress),
 				Mathf.Lerp(startKeys[i].value, goalKeys[i].value, progress),
 				Mathf.Lerp(startKeys[i].inTangent, goalKeys[i].inTangent, progress),
 				Mathf.Lerp(startKeys[i].outTangent, goalKeys[i].outTangent, progress)
