@@ -415,8 +415,10 @@ public class Charousel : MonoBehaviour, OnClickable, OnAlsoClickable
 
     static public void Hide()
     {
-        // Update does the actual pan and calls InstanceHide when panProgress passes 1.
-        panProgress = 0;
+        // Update does the actual pan and calls InstanceHide when panProgress passes 1; a pan in
+        // still running turns back from where it is.
+        panProgress = revealing ? 1 - panProgress : 0;
+        revealing = false;
         hiding = true;
     }
 

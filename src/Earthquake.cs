@@ -226,8 +226,8 @@ public class Earthquake : MonoBehaviour
     void Update ()
     {
         // Debug trigger that cancels all pending timers, including the next quake roll, and forces
-        // a quake now.
-        if (Input.GetKeyDown("e"))
+        // a quake now; a running quake keeps its own.
+        if (Input.GetKeyDown("e") && !shaking)
         {
             CancelInvoke();
             StartShaking();

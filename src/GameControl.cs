@@ -125,6 +125,10 @@ public class GameControl : MonoBehaviour, GameController
         {
             currencyTextToChangeBy = amount + 1;
         }
+        else
+        {
+            currencyTextToChangeBy = 0;
+        }
         // Snaps back to normal size and restarts the pulse, so rapid changes do not stack scaling.
         uiCurrencyParent.localScale = startLocalCurrencyTextScale;
         if (uppingCurrency)

@@ -134,6 +134,7 @@ public class HighScoreShare : MonoBehaviour
         RenderTexture.active = null;
         Destroy(rt);
         byte[] bytes = screenShot.EncodeToPNG();
+        Destroy(screenShot);
         File.WriteAllBytes(screenShotPath, bytes);
 
 		newShareCanvas.SetActive(false);

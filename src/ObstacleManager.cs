@@ -197,8 +197,8 @@ public class ObstacleManager : MonoBehaviour
             Vector3 testPosition = new Vector3(testX, 0, testZ);
             foreach (Obstacle otherObstacle in obstaclesInWorld)
             {
-                // Integer division, so a width of 1 adds nothing and a width of 3 adds 1.
-                if (Vector3.Distance(otherObstacle.gameObject.transform.position, testPosition) + otherObstacle.width/2 + obstacleComponent.width/2 < MIN_GAP)
+                // Integer division, so a width of 1 takes off nothing and a width of 3 takes off 1.
+                if (Vector3.Distance(otherObstacle.gameObject.transform.position, testPosition) - otherObstacle.width/2 - obstacleComponent.width/2 < MIN_GAP)
                 {
                     tooClose = true;
                     break;

@@ -771,6 +771,9 @@ public class PathfinderAI : MonoBehaviour
         transform.localEulerAngles = new Vector3(-10f, 0f, 0f);
         
         EndGame();
+        // EndGame freezes rotation and turns the collider on for a fall; a throw undoes both.
+        rb.freezeRotation = false;
+        col.enabled = false;
     }
     
     public void TouchedLava()

@@ -91,7 +91,7 @@ public class Settings : MonoBehaviour, OnClickable {
 			HighScore = storedScore;
             PlayerPrefs.SetInt("BestScore", HighScore);
             PlayerPrefs.Save();
-			cornerScore.text = HighScore + "";
+			cornerScore.text = Points + "";
 			return true;
 		}
 		return false;

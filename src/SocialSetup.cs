@@ -7,6 +7,7 @@ using UnityEngine.UI;
 public class SocialSetup : MonoBehaviour, OnClickable {
 
 	private string activeLeaderboardID;
+	private bool postScoreOnLogin = true;
 
 	public static SocialSetup instance;
 	public static bool initialSetupComplete = false;
@@ -29,7 +30,7 @@ public class SocialSetup : MonoBehaviour, OnClickable {
     }
 
     public void OnClick () {
-        Login (true);
+        Login (postScoreOnLogin);
     }
 
 	public void Login(bool postScore)
@@ -71,6 +72,7 @@ public class SocialSetup : MonoBehaviour, OnClickable {
             return;
         }
 
+        postScoreOnLogin = postScore;
         MessageSystem.Create (true)
             .SetDouble ()
             .SetBodyText("In order to use leaderboards, you will need to login to a " + platform + " account.\n\nDo you wish to continue?"

@@ -368,6 +368,7 @@ public class SoundSystem : MonoBehaviour
 
     public static void Die()
     {
+        instance.StopCoroutine("FadeUpGameMusic");
         instance.StartCoroutine("FadeGameMusicAndDie");
     }
 
@@ -431,20 +432,19 @@ public class SoundSystem : MonoBehaviour
         gameMusicSource.Stop();
         // Volume is restored after Stop so the next StartGame fade has a full target, and the
         // track falls back to the slowest one with any queued switch dropped.
-        gameMusicSource.volume = startVolume;
+        gameMusicSource.volume = gameMusicVolume;
         gameMusicSource = gameMusicSources[0];
         targetMusicSource = null;
     }
 
     /// <summary>
-    /// fadedVolume is a fraction of the start volume; with start 0.5 and fadedVolume 0.2 the goal
-    /// is 0.1, but progress is compared to 0.1 as a fraction, so volume bottoms at 0.5 * 0.1 =
-    /// 0.05.
+    /// fadedVolume is a fraction of the start volume; with start 0.5 and fadedVolume 0.2 the volume
+    /// bottoms at 0.5 * 0.2 = 0.1.
     /// </summary>
     IEnumerator FadeMenuMusicDelay(float delaySeconds, float fadedVolume)
     {
         float startVolume = menuMusicSource.volume;
-        float goalVolume = startVolume * fadedVolume;
+        float goalVolume = fadedVolume;
         float progress = 1f;
         while (progress > goalVolume)
         {
@@ -477,7 +477,7 @@ public class SoundSystem : MonoBehaviour
     IEnumerator FadeGameMusicDelay(float delaySeconds, float fadedVolume)
     {
         float startVolume = gameMusicSource.volume;
-        float goalVolume = startVolume * fadedVolume;
+        float goalVolume = fadedVolume;
         float progress = 1f;
         while (progress > goalVolume)
         {

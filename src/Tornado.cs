@@ -6,9 +6,9 @@ public class Tornado : MonoBehaviour
     float turnRate = 1.2f;
 
 	void Start () {
-        // The int Random.Range(-1,1) gives only -1 or 0, so the start heading is one of the
-        // negative-axis or diagonal directions, and both 0 normalizes to a zero vector.
-        direction = Vector3.Normalize(new Vector3(Random.Range(-1, 1), 0, Random.Range(-1, 1)));
+        // The int Random.Range(-1,2) gives -1, 0 or 1 on each axis; both 0 normalizes to a zero
+        // vector until the first ChangeDirection.
+        direction = Vector3.Normalize(new Vector3(Random.Range(-1, 2), 0, Random.Range(-1, 2)));
         InvokeRepeating("ChangeDirection", 0.5f, 0.5f);
 	}
 

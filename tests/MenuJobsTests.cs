@@ -346,7 +346,7 @@ public class MenuJobsTests
         Game.Do("wait 2.5");
         Assert.DoesNotContain("Activating", Game.Log.ToString());
         Game.Do("wait 0.5");
-        Assert.Single(MenuSteps.LogLines("Activating wind"));
+        Assert.Single(MenuSteps.LogLines("Activating frost"));
 
         // The fixed rolls and turns start again once used up, past sixty tiles in the next run.
         Game.WaitFor(() => !GameControl.instance.gameActive);

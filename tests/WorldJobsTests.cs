@@ -142,13 +142,20 @@ public class WorldJobsTests
         return null;
     }
 
+    // A placed tile that is flying, thrown away.
+    static GameObject ThrownTile()
+    {
+        return Objects<RotateBlock>().FirstOrDefault(go => go.transform.position.y > 1f && go.GetComponent<Obstacle>() == null
+            && go.GetComponentInParent<PrefabHolder>() == null);
+    }
+
     [Fact]
     public void Tornadoes_From30m_WanderThrowATileAwayThenTheCharacter()
     {
-        Game.ToMenu(503);
+        Game.ToMenu(61);
         Game.Do("press TapToPlay", "wait 2.5");
-        Game.Do(NorthLine);
-        Game.Do("tap 0 6");
+        var build = new Builder();
+        build.Play(() => new Vector2(0f, 10f), 3f, () => false);
         // Skips the walk to 30 m.
         GameControl.instance.UpScore(30);
         while (Objects<Tornado>().Count == 0)
@@ -167,19 +174,20 @@ public class WorldJobsTests
             Assert.InRange(Mathf.Abs(p.z - mine.y), 0f, 14.1f);
         }
 
-        // A tornado reaches the tile at (0, 6) and throws it away, then the character.
-        GameObject tile = PrefabHolder.GetBlockInCoordinates(new[] { 0, 6 }).GetGameObject();
-        Game.Do("wait 6.5");
-        Assert.Null(PrefabHolder.GetBlockInCoordinates(new[] { 0, 6 }));
-        Assert.True(tile.transform.position.y > 1f);
+        // Walking towards the nearest, a tornado throws a tile away, then the character.
+        build.Play(Nearest<Tornado>, 40, () => ThrownTile() != null);
+        GameObject tile = ThrownTile();
+        Assert.NotNull(tile);
+        Assert.DoesNotContain(PrefabHolder.blocksInWorld.Cast<Block>(), b => b.GetGameObject() == tile);
         Assert.True(GameControl.instance.gameActive);
 
-        Vector3 standing = Me();
-        Game.Do("wait 1");
+        build.Play(Nearest<Tornado>, 40, () => !GameControl.instance.gameActive);
         Assert.False(GameControl.instance.gameActive);
+        Vector3 thrown = Me();
+        Assert.InRange(Objects<Tornado>().Min(t => Vector2.Distance(new Vector2(t.transform.position.x, t.transform.position.z), new Vector2(thrown.x, thrown.z))), 0f, 1f);
         Game.Do("wait 3");
-        Assert.True(Vector3.Distance(standing, Me()) > 5f);
-        Assert.Contains("text: Score: 35m\n", Game.Screen());
+        Assert.True(Vector3.Distance(thrown, Me()) > 5f);
+        Assert.Contains("text: Score: 38m\n", Game.Screen());
         Assert.Empty(Player.Exceptions);
     }
 
